@@ -1,0 +1,190 @@
+using System;
+using System.Globalization;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Microsoft.VisualBasic.CompilerServices;
+
+public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
+{
+	/// <summary>
+	/// Shows or hides the bladder-irrigation cells in every row, header and footer from
+	/// hidShowBladderIrrgn, and hides rows whose hdnItemCancel is "C".
+	/// </summary>
+	protected void rptr_InOutEntry_ItemDataBound(object sender, RepeaterItemEventArgs e)
+	{
+		// Only data rows are handled here; the header and footer have their own cells and are
+		// handled below.
+		if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
+		{
+			// Cancelled rows are still bound but not rendered; the match is case-sensitive, so
+			// only an upper-case "C" hides a row.
+			if (Operators.CompareString(((HtmlInputHidden)e.Item.FindControl("hdnItemCancel")).Value, "C", TextCompare: false) == 0)
+			{
+				e.Item.Visible = false;
+			}
+			HtmlTableCell bladderInItemCell = (HtmlTableCell)e.Item.FindControl("tdBladderInItem");
+			HtmlTableCell bladderInValueCell = (HtmlTableCell)e.Item.FindControl("tdBladderInVal");
+			HtmlTableCell bladderOutItemCell = (HtmlTableCell)e.Item.FindControl("tdBladderOutItem");
+			HtmlTableCell bladderOutValueCell = (HtmlTableCell)e.Item.FindControl("tdBladderOutVal");
+			// Only an exact, case-sensitive "Y" shows the columns; any other value, including
+			// empty, hides them.
+			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
+			{
+				bladderInItemCell.Visible = true;
+				bladderInItemCell.Attributes.Add("style", "padding-left: 5px; text-align: right;");
+				bladderInValueCell.Visible = true;
+				bladderInValueCell.Attributes.Add("style", "text-align: right");
+				bladderOutItemCell.Visible = true;
+				bladderOutValueCell.Visible = true;
+				bladderOutItemCell.Attributes.Add("style", "padding-left: 5px; text-align: right;");
+				bladderOutValueCell.Attributes.Add("style", "text-align: right");
+			}
+			else
+			{
+				bladderInItemCell.Visible = false;
+				bladderInValueCell.Visible = false;
+				bladderOutItemCell.Visible = false;
+				bladderOutValueCell.Visible = false;
+			}
+		}
+		if (e.Item.ItemType == ListItemType.Header)
+		{
+			HtmlTableCell bladderInHeader = (HtmlTableCell)e.Item.FindControl("thBladderIn");
+			HtmlTableCell bladderOutHeader = (HtmlTableCell)e.Item.FindControl("thBladderOut");
+			HtmlTableCell bladderInItemHeader = (HtmlTableCell)e.Item.FindControl("thrtBladderInItem");
+			HtmlTableCell bladderOutItemHeader = (HtmlTableCell)e.Item.FindControl("thrtBladderOutItem");
+			HtmlTableCell bladderIrrigationItemInHeader = (HtmlTableCell)e.Item.FindControl("hdrBladderirrItemIn");
+			HtmlTableCell bladderMlInHeader = (HtmlTableCell)e.Item.FindControl("hdrBladdermlIn");
+			HtmlTableCell bladderItemOutHeader = (HtmlTableCell)e.Item.FindControl("hdrBladderItemOut");
+			HtmlTableCell bladderMlOutHeader = (HtmlTableCell)e.Item.FindControl("hdrBladdermlOut");
+			HtmlTableCell intakeCaptionHeader = (HtmlTableCell)e.Item.FindControl("thCapIntake");
+			HtmlTableCell outputCaptionHeader = (HtmlTableCell)e.Item.FindControl("thCapOutput");
+			// The column spans must match the visible cells: 10 intake and 11 output with the
+			// bladder columns, 9 and 9 without them.
+			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
+			{
+				bladderInHeader.Visible = true;
+				bladderInHeader.ColSpan = 2;
+				bladderOutHeader.Visible = true;
+				bladderOutHeader.ColSpan = 2;
+				bladderInItemHeader.Visible = true;
+				bladderOutItemHeader.Visible = true;
+				bladderIrrigationItemInHeader.Visible = true;
+				bladderMlInHeader.Visible = true;
+				bladderItemOutHeader.Visible = true;
+				bladderMlOutHeader.Visible = true;
+				intakeCaptionHeader.ColSpan = 10;
+				outputCaptionHeader.ColSpan = 11;
+			}
+			else
+			{
+				bladderInHeader.Visible = false;
+				bladderOutHeader.Visible = false;
+				bladderInItemHeader.Visible = false;
+				bladderOutItemHeader.Visible = false;
+				bladderIrrigationItemInHeader.Visible = false;
+				bladderMlInHeader.Visible = false;
+				bladderItemOutHeader.Visible = false;
+				bladderMlOutHeader.Visible = false;
+				intakeCaptionHeader.ColSpan = 9;
+				outputCaptionHeader.ColSpan = 9;
+			}
+		}
+		GenFunction genFunction = new GenFunction();
+		if (e.Item.ItemType == ListItemType.Footer)
+		{
+			HtmlTableCell footerBladderItemCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderItem");
+			HtmlTableCell footerBladderValueCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderVal");
+			HtmlTableCell footerBladderItemOutCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderItemOut");
+			HtmlTableCell footerBladderValueOutCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderValOut");
+			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
+			{
+				footerBladderValueCell.Visible = true;
+				footerBladderItemCell.Visible = true;
+				footerBladderItemOutCell.Visible = true;
+				footerBladderValueOutCell.Visible = true;
+			}
+			else
+			{
+				footerBladderItemCell.Visible = false;
+				footerBladderValueCell.Visible = false;
+				footerBladderItemOutCell.Visible = false;
+				footerBladderValueOutCell.Visible = false;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Inserts when hdnPageState is "I" and updates when it is "E"; any other state saves nothing
+	/// but still reloads the page data.
+	/// </summary>
+	protected void SaveButton_Click(object sender, EventArgs e)
+	{
+		DateTime dt = default(DateTime);
+		GenFunction genFunction = new GenFunction();
+		if (validatePage())
+		{
+			string message = "";
+			if (Operators.CompareString(hdnPageState.Value, "I", TextCompare: false) == 0)
+			{
+				if (SaveData(ref message))
+				{
+					btSave.Enabled = true;
+					genFunction.RunScript(this, "ShowError('Info','Data Saved')", false);
+					btnPreview.Disabled = false;
+					// The state moves to "E" only when the entry repeater has rows, so a save that
+					// leaves it empty keeps inserting on the next click.
+					if (rptr_InOutEntry.Items.Count > 0)
+					{
+						hdnPageState.Value = "E";
+					}
+				}
+				else
+				{
+					genFunction.RunScript(this, "ShowError('Warning','Error, cannot Save')", false);
+				}
+			}
+			else if (Operators.CompareString(hdnPageState.Value, "E", TextCompare: false) == 0)
+			{
+				if (UpdateData(ref message))
+				{
+					genFunction.RunScript(this, "ShowError('Info','Data Updated')", false);
+					btnPreview.Disabled = false;
+				}
+				else if (Operators.CompareString(message, "", TextCompare: false) == 0)
+				{
+					genFunction.RunScript(this, "ShowError('Warning','Error, Cannot Update')", false);
+				}
+			}
+			ClientSideJavaScriptExecute();
+			InitializeHistoryRepeater();
+			if (Operators.CompareString(hidSelDate.Value, "", TextCompare: false) != 0)
+			{
+				genFunction.ConvertToDate(hidSelDate.Value, ref dt, "dd/MM/yyyy");
+				// This assumes the header template is the first child of each repeater, so both
+				// repeaters must have been bound with a header.
+				Control entryHeader = rptr_InOutEntry.Controls[0].Controls[0];
+				HtmlInputText entryDateText = (HtmlInputText)entryHeader.FindControl("hddr_txtDate");
+				// Shows the 6 AM to 6 AM window as the selected day, a dash, then the next day,
+				// both as dd/MM/yyyy.
+				entryDateText.Value = hidSelDate.Value + "-" + dt.AddDays(1.0).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+				Control headHeader = RptHead.Controls[0].Controls[0];
+				HtmlInputText headDateText = (HtmlInputText)headHeader.FindControl("hddr_txtDate");
+				headDateText.Value = hidSelDate.Value + "-" + dt.AddDays(1.0).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+				// These limits use MM/dd/yyyy, not the dd/MM/yyyy of hidSelDate, and both end at
+				// 06:00 AM. The minimum is on the selected day and the maximum on the next day.
+				hdnminDate.Value = dt.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " 06:00 AM";
+				hdnmaxDate.Value = dt.AddDays(1.0).Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " 06:00 AM";
+			}
+			LoadPreviousData();
+		}
+		// These run even when validation fails, so the date and time pickers are set up again
+		// after every postback.
+		genFunction.RunScript(this, "SetTimePicker();", true);
+		genFunction.RunScript(this, "setMaxTime();", true);
+		genFunction.RunScript(this, "Initializedatepicker();", true);
+		genFunction.RunScript(this, "DivlistHeight();", false);
+	}
+}
