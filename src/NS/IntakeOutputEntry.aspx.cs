@@ -1,5 +1,8 @@
 using System;
+using System.Data;
 using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -186,5 +189,195 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 		genFunction.RunScript(this, "setMaxTime();", true);
 		genFunction.RunScript(this, "Initializedatepicker();", true);
 		genFunction.RunScript(this, "DivlistHeight();", false);
+	}
+
+	// One store column for each input of an entry row, named by its id.
+	static readonly string[] Fields = { "txtTime", "txtInItem", "txtInMl", "txtBladderInItem", "txtBladderInMl", "txtOutItem", "txtOutMl", "txtBladderOutItem", "txtBladderOutMl", "hdnItemCancel" };
+
+	/// <summary>
+	/// On the first request takes the day (SelDate, dd/MM/yyyy; else the 6 AM to 6 AM day that
+	/// holds now) and BladderIrrgn from the query string, then loads the page data.
+	/// </summary>
+	protected void Page_Load(object sender, EventArgs e)
+	{
+		if (!IsPostBack)
+		{
+			DateTime dt = default(DateTime);
+			if (!new GenFunction().ConvertToDate(Request.QueryString["SelDate"] ?? "", ref dt, "dd/MM/yyyy"))
+			{
+				dt = DateTime.Now.AddHours(-6.0).Date;
+			}
+			hidSelDate.Value = dt.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+			hidShowBladderIrrgn.Value = Request.QueryString["BladderIrrgn"] ?? "";
+			SaveButton_Click(sender, e);
+		}
+	}
+
+	string StorePath
+	{
+		get { return Server.MapPath("~/App_Data/IntakeOutput.xml"); }
+	}
+
+	DataTable LoadStore()
+	{
+		DataTable table = new DataTable("Entry");
+		if (File.Exists(StorePath))
+		{
+			table.ReadXml(StorePath);
+			return table;
+		}
+		table.Columns.Add("Day");
+		foreach (string field in Fields)
+		{
+			table.Columns.Add(field);
+		}
+		return table;
+	}
+
+	bool WriteStore(DataTable table)
+	{
+		try
+		{
+			table.WriteXml(StorePath, XmlWriteMode.WriteSchema);
+			return true;
+		}
+		catch (Exception)
+		{
+			return false;
+		}
+	}
+
+	DataTable DayEntries(DataTable table)
+	{
+		DataTable day = table.Clone();
+		foreach (DataRow row in table.Rows)
+		{
+			if ((string)row["Day"] == hidSelDate.Value)
+			{
+				day.ImportRow(row);
+			}
+		}
+		return day;
+	}
+
+	static string Field(RepeaterItem item, string id)
+	{
+		return ((HtmlInputControl)item.FindControl(id)).Value;
+	}
+
+	static bool HasValue(RepeaterItem item)
+	{
+		for (int i = 0; i < Fields.Length - 1; i++)
+		{
+			if (Field(item, Fields[i]) != "")
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Binds the selected day's entries, cancelled ones too, and one empty row for a new entry.
+	/// </summary>
+	void InitializeHistoryRepeater()
+	{
+		DataTable day = DayEntries(LoadStore());
+		day.Rows.Add(day.NewRow());
+		rptr_InOutEntry.DataSource = day;
+		rptr_InOutEntry.DataBind();
+		RptHead.DataSource = new object[0];
+		RptHead.DataBind();
+	}
+
+	void LoadPreviousData()
+	{
+		bool stored = DayEntries(LoadStore()).Rows.Count > 0;
+		hdnPageState.Value = stored ? "E" : "I";
+		btnPreview.Disabled = !stored;
+	}
+
+	/// <summary>
+	/// Every row with a value needs a time within hdnminDate to hdnmaxDate and whole numbers of
+	/// ml; empty rows are skipped.
+	/// </summary>
+	bool validatePage()
+	{
+		GenFunction genFunction = new GenFunction();
+		DateTime min = default(DateTime), max = default(DateTime), time = default(DateTime);
+		genFunction.ConvertToDate(hdnminDate.Value, ref min, "MM/dd/yyyy hh:mm tt");
+		genFunction.ConvertToDate(hdnmaxDate.Value, ref max, "MM/dd/yyyy hh:mm tt");
+		foreach (RepeaterItem item in rptr_InOutEntry.Items)
+		{
+			if (!HasValue(item))
+			{
+				continue;
+			}
+			if (!genFunction.ConvertToDate(Field(item, "txtTime"), ref time, "yyyy-MM-ddTHH:mm") || time < min || time > max)
+			{
+				genFunction.RunScript(this, "ShowError('Warning','Each entry needs a time within this day')", false);
+				return false;
+			}
+			foreach (string field in Fields)
+			{
+				if (field.EndsWith("Ml") && !Regex.IsMatch(Field(item, field), "^[0-9]*$"))
+				{
+					genFunction.RunScript(this, "ShowError('Warning','ml must be a whole number')", false);
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Adds the rows that have a value to table for the selected day and counts them.
+	/// </summary>
+	int AddEntries(DataTable table)
+	{
+		int added = 0;
+		foreach (RepeaterItem item in rptr_InOutEntry.Items)
+		{
+			if (HasValue(item))
+			{
+				DataRow row = table.NewRow();
+				row["Day"] = hidSelDate.Value;
+				foreach (string field in Fields)
+				{
+					row[field] = Field(item, field);
+				}
+				table.Rows.Add(row);
+				added++;
+			}
+		}
+		return added;
+	}
+
+	bool SaveData(ref string message)
+	{
+		DataTable table = LoadStore();
+		return AddEntries(table) > 0 && WriteStore(table);
+	}
+
+	/// <summary>
+	/// Replaces the selected day's stored entries by the rows that have a value.
+	/// </summary>
+	bool UpdateData(ref string message)
+	{
+		DataTable table = LoadStore();
+		for (int i = table.Rows.Count - 1; i >= 0; i--)
+		{
+			if ((string)table.Rows[i]["Day"] == hidSelDate.Value)
+			{
+				table.Rows.RemoveAt(i);
+			}
+		}
+		AddEntries(table);
+		return WriteStore(table);
+	}
+
+	void ClientSideJavaScriptExecute()
+	{
+		btnPreview.Attributes["onclick"] = "window.print();";
 	}
 }
