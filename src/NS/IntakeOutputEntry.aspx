@@ -1,7 +1,29 @@
 <%@ Page Language="C#" CodeFile="IntakeOutputEntry.aspx.cs" Inherits="NS_IntakeOutputEntry" %>
 <!DOCTYPE html>
 <html>
-<head><title>Intake / Output</title></head>
+<head><title>Intake / Output</title>
+<script>
+function ShowError(kind, text) { alert(kind + ': ' + text); }
+function timeBoxes() { return document.querySelectorAll('input[id*=txtTime]'); }
+function SetTimePicker() { timeBoxes().forEach(function (box) { box.type = 'datetime-local'; }); }
+// From MM/dd/yyyy hh:mm AM/PM, as hdnminDate and hdnmaxDate hold it, to a picker's yyyy-MM-ddTHH:mm.
+function pickerTime(id) {
+	var m = document.getElementById(id).value.match(/(..)\/(..)\/(....) (..):(..) (.M)/);
+	return m[3] + '-' + m[1] + '-' + m[2] + 'T' + ('0' + (m[4] % 12 + (m[6] == 'PM' ? 12 : 0))).slice(-2) + ':' + m[5];
+}
+function setMaxTime() { timeBoxes().forEach(function (box) { box.min = pickerTime('hdnminDate'); box.max = pickerTime('hdnmaxDate'); }); }
+function Initializedatepicker() {
+	var picker = document.createElement('input');
+	picker.type = 'date';
+	picker.value = document.getElementById('hidSelDate').value.split('/').reverse().join('-');
+	picker.onchange = function () {
+		location.search = 'SelDate=' + picker.value.split('-').reverse().join('/') + '&BladderIrrgn=' + document.getElementById('hidShowBladderIrrgn').value;
+	};
+	document.getElementById('RptHead_ctl00_hddr_txtDate').after(picker);
+}
+function DivlistHeight() { var list = document.getElementById('divList'); list.style.height = innerHeight - list.getBoundingClientRect().top - 40 + 'px'; }
+</script>
+</head>
 <body>
 <form runat="server">
 <input type="hidden" id="hidShowBladderIrrgn" runat="server" />
