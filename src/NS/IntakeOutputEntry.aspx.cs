@@ -191,7 +191,8 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 		genFunction.RunScript(this, "DivlistHeight();", false);
 	}
 
-	// One store column for each input of an entry row, named by its id.
+	// One store column for each input of an entry row, named by its id; hdnItemCancel, which is no
+	// value of its own, stays last.
 	static readonly string[] Fields = { "txtTime", "txtInItem", "txtInMl", "txtBladderInItem", "txtBladderInMl", "txtOutItem", "txtOutMl", "txtBladderOutItem", "txtBladderOutMl", "hdnItemCancel" };
 
 	/// <summary>
