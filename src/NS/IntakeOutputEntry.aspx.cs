@@ -64,7 +64,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 			HtmlTableCell bladderMlOutHeader = (HtmlTableCell)e.Item.FindControl("hdrBladdermlOut");
 			HtmlTableCell intakeCaptionHeader = (HtmlTableCell)e.Item.FindControl("thCapIntake");
 			HtmlTableCell outputCaptionHeader = (HtmlTableCell)e.Item.FindControl("thCapOutput");
-			// The column spans must match the visible cells: 10 intake and 11 output with the
+			// The column spans must match the visible cells: 11 intake and 11 output with the
 			// bladder columns, 9 and 9 without them.
 			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
 			{
@@ -78,7 +78,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 				bladderMlInHeader.Visible = true;
 				bladderItemOutHeader.Visible = true;
 				bladderMlOutHeader.Visible = true;
-				intakeCaptionHeader.ColSpan = 10;
+				intakeCaptionHeader.ColSpan = 11;
 				outputCaptionHeader.ColSpan = 11;
 			}
 			else
