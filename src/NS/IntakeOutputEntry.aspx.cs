@@ -7,7 +7,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Microsoft.VisualBasic.CompilerServices;
 
 public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 {
@@ -23,7 +22,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 		{
 			// Cancelled rows are still bound but not rendered; the match is case-sensitive, so
 			// only an upper-case "C" hides a row.
-			if (Operators.CompareString(((HtmlInputHidden)e.Item.FindControl("hdnItemCancel")).Value, "C", TextCompare: false) == 0)
+			if (((HtmlInputHidden)e.Item.FindControl("hdnItemCancel")).Value == "C")
 			{
 				e.Item.Visible = false;
 			}
@@ -33,7 +32,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 			HtmlTableCell bladderOutValueCell = (HtmlTableCell)e.Item.FindControl("tdBladderOutVal");
 			// Only an exact, case-sensitive "Y" shows the columns; any other value, including
 			// empty, hides them.
-			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
+			if (hidShowBladderIrrgn.Value == "Y")
 			{
 				bladderInItemCell.Visible = true;
 				bladderInItemCell.Attributes.Add("style", "padding-left: 5px; text-align: right;");
@@ -66,7 +65,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 			HtmlTableCell outputCaptionHeader = (HtmlTableCell)e.Item.FindControl("thCapOutput");
 			// The column spans must match the visible cells: 11 intake and 11 output with the
 			// bladder columns, 9 and 9 without them.
-			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
+			if (hidShowBladderIrrgn.Value == "Y")
 			{
 				bladderInHeader.Visible = true;
 				bladderInHeader.ColSpan = 2;
@@ -102,7 +101,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 			HtmlTableCell footerBladderValueCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderVal");
 			HtmlTableCell footerBladderItemOutCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderItemOut");
 			HtmlTableCell footerBladderValueOutCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderValOut");
-			if (Operators.CompareString(hidShowBladderIrrgn.Value, "Y", TextCompare: false) == 0)
+			if (hidShowBladderIrrgn.Value == "Y")
 			{
 				footerBladderValueCell.Visible = true;
 				footerBladderItemCell.Visible = true;
@@ -130,7 +129,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 		if (validatePage())
 		{
 			string message = "";
-			if (Operators.CompareString(hdnPageState.Value, "I", TextCompare: false) == 0)
+			if (hdnPageState.Value == "I")
 			{
 				if (SaveData(ref message))
 				{
@@ -149,21 +148,21 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 					genFunction.RunScript(this, "ShowError('Warning','Error, cannot Save')", false);
 				}
 			}
-			else if (Operators.CompareString(hdnPageState.Value, "E", TextCompare: false) == 0)
+			else if (hdnPageState.Value == "E")
 			{
 				if (UpdateData(ref message))
 				{
 					genFunction.RunScript(this, "ShowError('Info','Data Updated')", false);
 					btnPreview.Disabled = false;
 				}
-				else if (Operators.CompareString(message, "", TextCompare: false) == 0)
+				else if (message == "")
 				{
 					genFunction.RunScript(this, "ShowError('Warning','Error, Cannot Update')", false);
 				}
 			}
 			ClientSideJavaScriptExecute();
 			InitializeHistoryRepeater();
-			if (Operators.CompareString(hidSelDate.Value, "", TextCompare: false) != 0)
+			if (hidSelDate.Value != "")
 			{
 				genFunction.ConvertToDate(hidSelDate.Value, ref dt, "dd/MM/yyyy");
 				// This assumes the header template is the first child of each repeater, so both
