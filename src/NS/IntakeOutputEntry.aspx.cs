@@ -171,14 +171,14 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 				HtmlInputText entryDateText = (HtmlInputText)entryHeader.FindControl("hddr_txtDate");
 				// Shows the 6 AM to 6 AM window as the selected day, a dash, then the next day,
 				// both as dd/MM/yyyy.
-				entryDateText.Value = hidSelDate.Value + "-" + dt.AddDays(1.0).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+				entryDateText.Value = hidSelDate.Value + "-" + dt.AddDays(1).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 				Control headHeader = RptHead.Controls[0].Controls[0];
 				HtmlInputText headDateText = (HtmlInputText)headHeader.FindControl("hddr_txtDate");
-				headDateText.Value = hidSelDate.Value + "-" + dt.AddDays(1.0).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+				headDateText.Value = hidSelDate.Value + "-" + dt.AddDays(1).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 				// These limits use MM/dd/yyyy, not the dd/MM/yyyy of hidSelDate, and both end at
 				// 06:00 AM. The minimum is on the selected day and the maximum on the next day.
 				hdnminDate.Value = dt.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " 06:00 AM";
-				hdnmaxDate.Value = dt.AddDays(1.0).Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " 06:00 AM";
+				hdnmaxDate.Value = dt.AddDays(1).Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " 06:00 AM";
 			}
 			LoadPreviousData();
 		}
@@ -205,7 +205,7 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 			DateTime dt = default(DateTime);
 			if (!new GenFunction().ConvertToDate(Request.QueryString["SelDate"] ?? "", ref dt, "dd/MM/yyyy"))
 			{
-				dt = DateTime.Now.AddHours(-6.0).Date;
+				dt = DateTime.Now.AddHours(-6).Date;
 			}
 			hidSelDate.Value = dt.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 			hidShowBladderIrrgn.Value = Request.QueryString["BladderIrrgn"] ?? "";
