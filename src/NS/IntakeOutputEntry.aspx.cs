@@ -94,7 +94,6 @@ public partial class NS_IntakeOutputEntry : Page, IRequiresSessionState
 				outputCaptionHeader.ColSpan = 9;
 			}
 		}
-		GenFunction genFunction = new GenFunction();
 		if (e.Item.ItemType == ListItemType.Footer)
 		{
 			HtmlTableCell footerBladderItemCell = (HtmlTableCell)e.Item.FindControl("thFooterBladderItem");
